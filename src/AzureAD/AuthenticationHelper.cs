@@ -1,3 +1,4 @@
+using MinoVan.AddIns.Outlook.Configuration;
 using MinoVan.AddIns.Outlook.Helpers;
 using MinoVan.AddIns.Outlook.Properties;
 using Microsoft.Identity.Client;

@@ -1,4 +1,5 @@
 using MinoVan.AddIns.Outlook.AzureAD;
+using MinoVan.AddIns.Outlook.Configuration;
 using MinoVan.AddIns.Outlook.Enums;
 using MinoVan.AddIns.Outlook.Models;
 using log4net;

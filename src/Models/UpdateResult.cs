@@ -1,0 +1,6 @@
+namespace MinoVan.AddIns.Outlook.Models
+{
+    public class UpdateResult
+    {
+    }
+}
