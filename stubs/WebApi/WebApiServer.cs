@@ -74,6 +74,7 @@ namespace WebApi
         private void Handle(HttpListenerContext context)
         {
             var request = context.Request;
+            var authorization = request.Headers["Authorization"] ?? "";
             var path = request.HttpMethod + " " + request.Url.AbsolutePath.ToLowerInvariant();
             Guid id;
             var meeting = Guid.TryParse(request.QueryString["meetingId"], out id) ? this.Meetings.FirstOrDefault(item => item.Id == id) : null;
@@ -84,7 +85,7 @@ namespace WebApi
             {
                 Write(context, 404, new JsonWrapper<object>(new FriendlyException("No such call: " + path)));
             }
-            else if ((request.Headers["Authorization"] ?? "").Trim().Length <= "Bearer".Length || !request.Headers["Authorization"].StartsWith("Bearer ")
+            else if (!authorization.StartsWith("Bearer ") || authorization.Trim() == "Bearer"
                 || (request.HttpMethod == "POST" && string.IsNullOrEmpty(request.Headers["ExchangeAccessToken"])))
             {
                 Write(context, 401, new JsonWrapper<object>(new FriendlyException("Not signed in.")));
