@@ -16,7 +16,7 @@ namespace MinoVan.AddIns.Outlook.Tests
     /// </summary>
     internal static class AddIn
     {
-        public static AddressBookEntry ExchangeUser = new AddressBookEntry { EntryID = "00AA01", Type = "EX", Name = "Dana Reyes", Address = "/o=Northwind/cn=Recipients/cn=dana", PrimarySmtpAddress = "dana@northwind.example" };
+        public static readonly AddressBookEntry ExchangeUser = new AddressBookEntry { EntryID = "00AA01", Type = "EX", Name = "Dana Reyes", Address = "/o=Northwind/cn=Recipients/cn=dana", PrimarySmtpAddress = "dana@northwind.example" };
 
         public static Application Start(AddressBookEntry currentUser, params string[] accounts)
         {
