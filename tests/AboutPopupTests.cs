@@ -31,7 +31,7 @@ namespace MinoVan.AddIns.Outlook.Tests
         {
             LocalState.SetEnvironment(LocalState.EnvironmentType.Production);
             AddIn.Start(AddIn.ExchangeUser, "dana@contoso.example", "Dana@Fabrikam.Example");
-            var token = AuthenticationHelper.GetGraphAccessTokenForUser().Result;
+            var token = AuthenticationHelper.GetEWSTokenForUser().Result;
 
             using (var popup = new AboutPopup())
             {
@@ -45,7 +45,7 @@ namespace MinoVan.AddIns.Outlook.Tests
             }
 
             Assert.Equal(LocalState.EnvironmentType.Local, LocalState.CurrentEnvironmentType);
-            Assert.NotEqual(token, AuthenticationHelper.GetGraphAccessTokenForUser().Result);
+            Assert.NotEqual(token, AuthenticationHelper.GetEWSTokenForUser().Result);
         }
 
         [Fact]

@@ -24,6 +24,8 @@ namespace MinoVan.AddIns.Outlook.Tests
             new Meeting { Id = Guid.Parse(OnPremises), IsExchangeOnline = false, Published = true },
         });
 
+        private readonly MessageBoxAnswers answers = AddIn.Answer(DialogResult.OK);
+
         public RedirectTests()
         {
             LocalState.SetEnvironment(LocalState.EnvironmentType.Local);
@@ -35,6 +37,7 @@ namespace MinoVan.AddIns.Outlook.Tests
         public void Dispose()
         {
             this.server.Stop();
+            this.answers.Dispose();
             Environment.SetEnvironmentVariable("SIGNIN_STANDIN", null);
         }
 
@@ -75,7 +78,7 @@ namespace MinoVan.AddIns.Outlook.Tests
         }
 
         [Fact]
-        public void Tokens_AreAskedOnce_UntilTheCacheIsCleared()
+        public void Tokens_AreAskedOnce_UntilTheyExpireOrTheCacheIsCleared()
         {
             var log = AddIn.CaptureLog();
             Func<int> signIns = () => log.GetEvents().Count(e => e.RenderedMessage == "AuthenticationHelper.GetTokenForUser:Resource:https://graph.windows.net");
@@ -87,6 +90,12 @@ namespace MinoVan.AddIns.Outlook.Tests
             AuthenticationHelper.ClearTokenCache().Wait();
             Assert.Equal(ExchangeVersion.ExchangeOnline, Redirect.ToWebApiCheckExchangeVersion(Online).Result);
             Assert.Equal(2, signIns());
+
+            Environment.SetEnvironmentVariable("SIGNIN_STANDIN", "expired");
+            AuthenticationHelper.ClearTokenCache().Wait();
+            Assert.Equal(ExchangeVersion.ExchangeOnline, Redirect.ToWebApiCheckExchangeVersion(Online).Result);
+            Assert.Equal(ExchangeVersion.ExchangeOnline, Redirect.ToWebApiCheckExchangeVersion(Online).Result);
+            Assert.Equal(4, signIns());
         }
 
         [Fact]
@@ -94,13 +103,10 @@ namespace MinoVan.AddIns.Outlook.Tests
         {
             Environment.SetEnvironmentVariable("SIGNIN_STANDIN", "cancel");
 
-            using (var answers = AddIn.Answer(DialogResult.OK))
-            {
-                Assert.Equal(ExchangeVersion.Undefined, Redirect.ToWebApiCheckExchangeVersion(Online).Result);
-                Assert.False(Redirect.ToWebApiCancelMeeting(Online, "AP1").Result.Success);
+            Assert.Equal(ExchangeVersion.Undefined, Redirect.ToWebApiCheckExchangeVersion(Online).Result);
+            Assert.False(Redirect.ToWebApiCancelMeeting(Online, "AP1").Result.Success);
 
-                Assert.Equal(Resources.ERROR_CANCELEDAUTH, answers.Texts.First());
-            }
+            Assert.Equal(Resources.ERROR_CANCELEDAUTH, this.answers.Texts.First());
 
             Assert.True(this.server.Meetings[0].Published);
         }
@@ -108,14 +114,11 @@ namespace MinoVan.AddIns.Outlook.Tests
         [Fact]
         public void FailureAnswers_GiveUndefinedOrNoSuccess()
         {
-            using (var answers = AddIn.Answer(DialogResult.OK))
-            {
-                Assert.Equal(ExchangeVersion.Undefined, Redirect.ToWebApiCheckExchangeVersion(Guid.NewGuid().ToString()).Result);
-                Assert.Equal(ExchangeVersion.Undefined, Redirect.ToWebApiCheckExchangeVersion("not-a-guid").Result);
-                Assert.False(Redirect.ToWebApiUpdateMeeting(Guid.NewGuid().ToString(), "AP1").Result.Success);
+            Assert.Equal(ExchangeVersion.Undefined, Redirect.ToWebApiCheckExchangeVersion(Guid.NewGuid().ToString()).Result);
+            Assert.Equal(ExchangeVersion.Undefined, Redirect.ToWebApiCheckExchangeVersion("not-a-guid").Result);
+            Assert.False(Redirect.ToWebApiUpdateMeeting(Guid.NewGuid().ToString(), "AP1").Result.Success);
 
-                Assert.Equal(new[] { Resources.ERROR_UNEXPECTED, Resources.ERROR_UNEXPECTED }, answers.Texts);
-            }
+            Assert.Equal(new[] { Resources.ERROR_UNEXPECTED, Resources.ERROR_UNEXPECTED }, this.answers.Texts);
         }
     }
 }

@@ -11,10 +11,15 @@ namespace MinoVan.AddIns.Outlook.AzureAD
     class AuthenticationHelper
     {
         /// <summary>
-        /// Access tokens keyed by resource URL for the life of the process. Once a token is stored
-        /// it is returned without another sign-in until ClearTokenCache empties the dictionary.
+        /// Sign-in results keyed by resource URL for the life of the process. A stored token is
+        /// returned without another sign-in until it expires or ClearTokenCache empties the dictionary.
         /// </summary>
-        static Dictionary<string, string> tokenForUser = new Dictionary<string, string>();
+        static Dictionary<string, AuthenticationResult> tokenForUser = new Dictionary<string, AuthenticationResult>();
+
+        /// <summary>
+        /// The client that signed in, so that ClearTokenCache removes the accounts from its cache.
+        /// </summary>
+        static IPublicClientApplication clientApplication;
 
         /// <summary>
         /// Returns null when sign-in was canceled or failed, because nothing is stored in that
@@ -24,7 +29,7 @@ namespace MinoVan.AddIns.Outlook.AzureAD
         {
             string resourceUrl = $"https://outlook.office365.com";
 
-            if (!tokenForUser.ContainsKey(resourceUrl))
+            if (!tokenForUser.ContainsKey(resourceUrl) || tokenForUser[resourceUrl].ExpiresOn <= System.DateTimeOffset.UtcNow)
             {
                 var scopes = new[]
                 {
@@ -34,26 +39,26 @@ namespace MinoVan.AddIns.Outlook.AzureAD
                 await GetTokenForUser(resourceUrl, scopes);
             }
 
-            return tokenForUser.ContainsKey(resourceUrl) ? tokenForUser[resourceUrl] : null;
+            return tokenForUser.ContainsKey(resourceUrl) ? tokenForUser[resourceUrl].AccessToken : null;
         }
 
         public static async Task<string> GetGraphAccessTokenForUser()
         {
             string resourceUrl = $"https://graph.windows.net";
 
-            if (!tokenForUser.ContainsKey(resourceUrl))
+            if (!tokenForUser.ContainsKey(resourceUrl) || tokenForUser[resourceUrl].ExpiresOn <= System.DateTimeOffset.UtcNow)
             {
                 var scopes = new[]
                 {
-                    $"{resourceUrl}/offline_access",
-                    $"{resourceUrl}/openid",
-                    $"{resourceUrl}/profile"
+                    "offline_access",
+                    "openid",
+                    "profile"
                 };
 
                 await GetTokenForUser(resourceUrl, scopes);
             }
 
-            return tokenForUser.ContainsKey(resourceUrl) ? tokenForUser[resourceUrl] : null;
+            return tokenForUser.ContainsKey(resourceUrl) ? tokenForUser[resourceUrl].AccessToken : null;
         }
 
         public static async Task ClearTokenCache()
@@ -62,7 +67,7 @@ namespace MinoVan.AddIns.Outlook.AzureAD
 
             try
             {
-                IPublicClientApplication clientApp = PublicClientApplicationBuilder.Create(LocalState.CurrentEnvironment.ClientId)
+                IPublicClientApplication clientApp = clientApplication ?? PublicClientApplicationBuilder.Create(LocalState.CurrentEnvironment.ClientId)
                     .Build();
 
                 // Accounts are read again after each removal, so the loop ends only when the cache
@@ -81,8 +86,9 @@ namespace MinoVan.AddIns.Outlook.AzureAD
             finally
             {
                 // Runs in finally so the in-memory tokens are dropped even if account removal
-                // fails.
+                // fails. The next sign-in builds its client for the environment chosen by then.
                 tokenForUser.Clear();
+                clientApplication = null;
             }
         }
 
@@ -95,6 +101,8 @@ namespace MinoVan.AddIns.Outlook.AzureAD
             ThisAddIn.Log.Debug($"AuthenticationHelper.GetTokenForUser:AuthString:https://login.windows.net/common/");
             ThisAddIn.Log.Debug($"AuthenticationHelper.GetTokenForUser:ClientId:{LocalState.CurrentEnvironment.ClientId}");
 
+            tokenForUser.Remove(resourceUrl);
+
             try
             {
                 PublicClientApplicationOptions applicationOptions = new PublicClientApplicationOptions();
@@ -102,16 +110,16 @@ namespace MinoVan.AddIns.Outlook.AzureAD
                 applicationOptions.ClientId = LocalState.CurrentEnvironment.ClientId;
                 applicationOptions.RedirectUri = redirectUri;
 
-                IPublicClientApplication clientApp = PublicClientApplicationBuilder.CreateWithApplicationOptions(applicationOptions)
+                clientApplication = clientApplication ?? PublicClientApplicationBuilder.CreateWithApplicationOptions(applicationOptions)
                     .Build();
 
                 // Always prompts the user; cached accounts are not tried silently first.
-                var authResult = await clientApp.AcquireTokenInteractive(scopes)
+                var authResult = await clientApplication.AcquireTokenInteractive(scopes)
                    .ExecuteAsync();
 
-                // Callers reach this only when the key is absent, so Add does not meet a
+                // The expired or absent entry was removed above, so Add does not meet a
                 // duplicate.
-                tokenForUser.Add(resourceUrl, authResult.AccessToken);
+                tokenForUser.Add(resourceUrl, authResult);
             }
             catch (MsalException ex)
             {

@@ -1,8 +1,10 @@
 // Stand-in for the sign-in client (Microsoft.Identity.Client). The real package signs in only against
 // the identity service through a browser engine, neither of which can be had here. This one signs an
-// account in for the client id and hands out a new opaque access token at each interactive sign-in.
+// account in to the client's own cache (each client instance keeps its own, in memory) and hands out a
+// new opaque access token, valid for an hour, at each interactive sign-in. Scopes are checked as the
+// identity service checks them: the OpenID Connect scopes are asked for by name alone.
 // When the environment variable SIGNIN_STANDIN is "cancel", the sign-in is cancelled as a user closing
-// the sign-in window would cancel it.
+// the sign-in window would cancel it; when it is "expired", each token handed out has already expired.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -19,26 +21,19 @@ namespace Microsoft.Identity.Client
 
     public class PublicClientApplicationBuilder
     {
-        private readonly string clientId;
-
-        private PublicClientApplicationBuilder(string clientId)
-        {
-            this.clientId = clientId;
-        }
-
         public static PublicClientApplicationBuilder Create(string clientId)
         {
-            return new PublicClientApplicationBuilder(clientId);
+            return new PublicClientApplicationBuilder();
         }
 
         public static PublicClientApplicationBuilder CreateWithApplicationOptions(PublicClientApplicationOptions options)
         {
-            return new PublicClientApplicationBuilder(options.ClientId);
+            return new PublicClientApplicationBuilder();
         }
 
         public IPublicClientApplication Build()
         {
-            return new PublicClientApplication(this.clientId);
+            return new PublicClientApplication();
         }
     }
 
@@ -58,6 +53,8 @@ namespace Microsoft.Identity.Client
     public class AuthenticationResult
     {
         public string AccessToken { get; internal set; }
+
+        public DateTimeOffset ExpiresOn { get; internal set; }
     }
 
     public class MsalException : Exception
@@ -72,11 +69,16 @@ namespace Microsoft.Identity.Client
 
     public class AcquireTokenInteractiveParameterBuilder
     {
+        private static readonly string[] OpenIdScopes = { "openid", "profile", "offline_access", "email" };
+
         private readonly List<IAccount> accounts;
 
-        internal AcquireTokenInteractiveParameterBuilder(List<IAccount> accounts)
+        private readonly IEnumerable<string> scopes;
+
+        internal AcquireTokenInteractiveParameterBuilder(List<IAccount> accounts, IEnumerable<string> scopes)
         {
             this.accounts = accounts;
+            this.scopes = scopes;
         }
 
         public Task<AuthenticationResult> ExecuteAsync()
@@ -86,12 +88,20 @@ namespace Microsoft.Identity.Client
                 throw new MsalException("authentication_canceled", "User canceled authentication.");
             }
 
+            // Under a resource URL an OpenID Connect scope names no permission of that resource.
+            if (this.scopes.Any(scope => scope.Contains("/") && OpenIdScopes.Contains(scope.Substring(scope.LastIndexOf('/') + 1))))
+            {
+                throw new MsalException("invalid_scope", "The provided value for the input parameter 'scope' is not valid.");
+            }
+
             if (!this.accounts.Any())
             {
                 this.accounts.Add(new SignedInAccount());
             }
 
-            return Task.FromResult(new AuthenticationResult { AccessToken = Convert.ToBase64String(Guid.NewGuid().ToByteArray()) });
+            var lifetime = TimeSpan.FromHours(Environment.GetEnvironmentVariable("SIGNIN_STANDIN") == "expired" ? 0 : 1);
+
+            return Task.FromResult(new AuthenticationResult { AccessToken = Convert.ToBase64String(Guid.NewGuid().ToByteArray()), ExpiresOn = DateTimeOffset.UtcNow + lifetime });
         }
     }
 
@@ -102,22 +112,9 @@ namespace Microsoft.Identity.Client
     internal class PublicClientApplication : IPublicClientApplication
     {
         /// <summary>
-        /// The accounts signed in during this process, by client id.
+        /// The accounts signed in through this client.
         /// </summary>
-        private static readonly Dictionary<string, List<IAccount>> signedIn = new Dictionary<string, List<IAccount>>();
-
-        private readonly List<IAccount> accounts;
-
-        internal PublicClientApplication(string clientId)
-        {
-            lock (signedIn)
-            {
-                if (!signedIn.TryGetValue(clientId, out this.accounts))
-                {
-                    this.accounts = signedIn[clientId] = new List<IAccount>();
-                }
-            }
-        }
+        private readonly List<IAccount> accounts = new List<IAccount>();
 
         public Task<IEnumerable<IAccount>> GetAccountsAsync()
         {
@@ -132,7 +129,7 @@ namespace Microsoft.Identity.Client
 
         public AcquireTokenInteractiveParameterBuilder AcquireTokenInteractive(IEnumerable<string> scopes)
         {
-            return new AcquireTokenInteractiveParameterBuilder(this.accounts);
+            return new AcquireTokenInteractiveParameterBuilder(this.accounts, scopes);
         }
     }
 }
