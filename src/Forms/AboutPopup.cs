@@ -63,6 +63,7 @@ namespace MinoVan.AddIns.Outlook.Forms
 
             NameSpace ns = null;
             Accounts accs = null;
+            Account acc = null;
 
             try
             {
@@ -72,7 +73,7 @@ namespace MinoVan.AddIns.Outlook.Forms
                 // Outlook collections are 1-based, so i runs from 1 to Count inclusive.
                 for (var i = 1; i <= accs.Count; i++)
                 {
-                    var acc = accs[i];
+                    acc = accs[i];
 
                     if (acc.SmtpAddress.ToLower().EndsWith("@northwind.example") || acc.SmtpAddress.ToLower().EndsWith("@fabrikam.example"))
                     {
@@ -82,12 +83,18 @@ namespace MinoVan.AddIns.Outlook.Forms
                     // There is no break after a match, so every account's COM reference is
                     // released. The address check is case-insensitive through ToLower.
                     System.Runtime.InteropServices.Marshal.ReleaseComObject(acc);
+                    acc = null;
                 }
             }
             finally
             {
                 // The null checks cover a failure before a reference was assigned. The finally
                 // still releases whatever was obtained if reading an address throws.
+                if (acc != null)
+                {
+                    System.Runtime.InteropServices.Marshal.ReleaseComObject(acc);
+                }
+
                 if (accs != null)
                 {
                     System.Runtime.InteropServices.Marshal.ReleaseComObject(accs);
@@ -170,6 +177,8 @@ namespace MinoVan.AddIns.Outlook.Forms
                 return;
             }
 
+            MailItem mailItem = null;
+
             try
             {
                 var body = string.Format(@"
@@ -184,7 +193,7 @@ See attached log file for detailed information.", LocalState.CurrentEnvironmentT
 
                 var logFilename = GetLogFileName();
 
-                var mailItem = Globals.ThisAddIn.Application.CreateItem(OlItemType.olMailItem) as MailItem;
+                mailItem = Globals.ThisAddIn.Application.CreateItem(OlItemType.olMailItem) as MailItem;
                 mailItem.Subject = string.Format("Northwind Outlook Add-In Diagnostic information - {0}", LocalState.CurrentEnvironmentType);
                 mailItem.To = "support@northwind.example";
                 mailItem.Body = body;
@@ -196,14 +205,19 @@ See attached log file for detailed information.", LocalState.CurrentEnvironmentT
                 }
                 mailItem.Send();
 
-                System.Runtime.InteropServices.Marshal.ReleaseComObject(mailItem);
-
                 MessageBox.Show(Resources.SUPPORT_CONFIRM, Resources.DIALOG_TITLE, MessageBoxButtons.OK, MessageBoxIcon.Information);
             }
             catch
             {
                 // Any failure, including from Send, shows only this generic error.
                 MessageBox.Show(Resources.ERROR_UNEXPECTED, Resources.DIALOG_TITLE, MessageBoxButtons.OK, MessageBoxIcon.Error);
+            }
+            finally
+            {
+                if (mailItem != null)
+                {
+                    System.Runtime.InteropServices.Marshal.ReleaseComObject(mailItem);
+                }
             }
         }
 

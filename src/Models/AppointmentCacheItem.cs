@@ -19,12 +19,14 @@ namespace MinoVan.AddIns.Outlook.Models
             OrganizerEmail = getOrganizerEmail(appointment);
             EntryId = appointment.EntryID;
             End = appointment.End;
+            EndUTC = appointment.EndUTC;
             EndInEndTimeZone = appointment.EndInEndTimeZone;
             Location = appointment.Location;
             Optionalattendees = appointment.OptionalAttendees;
             Requiredattendees = appointment.RequiredAttendees;
             Resources = appointment.Resources;
             Start = appointment.Start;
+            StartUTC = appointment.StartUTC;
             StartInStartTimeZone = appointment.StartInStartTimeZone;
             Subject = appointment.Subject;
             MeetingId = appointment.GetMeetingIdPropertyValue();

@@ -183,6 +183,10 @@ namespace Microsoft.Office.Interop.Outlook
         [XmlAttribute]
         public DateTime End { get; set; }
 
+        public DateTime StartUTC => this.Start.ToUniversalTime();
+
+        public DateTime EndUTC => this.End.ToUniversalTime();
+
         [XmlAttribute]
         public DateTime StartInStartTimeZone { get; set; }
 
